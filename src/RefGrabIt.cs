@@ -8,6 +8,7 @@ using System.IO;
 using System.Net;
 using System.Windows.Forms;
 using Microsoft.Win32;
+using WebBrowser = SHDocVw.WebBrowser;
 
 namespace RefGrabItBHO
 {
@@ -346,7 +347,7 @@ namespace RefGrabItBHO
             try
             {
                 //Set context menu to the folder on the harddrive
-                string sPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+                string sPath = System.IO.Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
 
                 //Check if path returned starts with the word f-i-l-e?: and remove it
                 if (sPath.Contains("file:\\"))
@@ -356,7 +357,7 @@ namespace RefGrabItBHO
                 RegistryKey oKey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Internet Explorer\\MenuExt\\RefGrab-It", RegistryKeyPermissionCheck.ReadWriteSubTree);
                 if (oKey != null)
                 {
-                    oKey.SetValue(null, sPath + "\\ContextMenu.htm");
+                    oKey.SetValue(null, Path.Combine(sPath, "ContextMenu.htm"));
                     oKey.Close();
                 }
 
@@ -364,7 +365,7 @@ namespace RefGrabItBHO
                 oKey = Registry.ClassesRoot.OpenSubKey("RefGrabItBHO.RefGrabItMime\\Shell\\Open\\Command", RegistryKeyPermissionCheck.ReadWriteSubTree);
                 if (oKey != null)
                 {
-                    oKey.SetValue(null, sPath + "\\ExportHandler.exe %1");
+                    oKey.SetValue(null, Path.Combine(sPath, "ExportHandler.exe") + " %1");
                     oKey.Close();
                 }
 
@@ -372,8 +373,8 @@ namespace RefGrabItBHO
                 oKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Internet Explorer\\Extensions\\{8B44F824-7A95-4ccf-9B65-56FC12408E2C}", RegistryKeyPermissionCheck.ReadWriteSubTree);
                 if (oKey != null)
                 {
-                    oKey.SetValue("HotIcon", sPath + "\\gallarix.ico");
-                    oKey.SetValue("Icon", sPath + "\\gallarix.ico");
+                    oKey.SetValue("HotIcon", Path.Combine(sPath, "gallarix.ico"));
+                    oKey.SetValue("Icon", Path.Combine(sPath, "gallarix.ico"));
                     oKey.Close();
                 }
 
@@ -387,6 +388,25 @@ namespace RefGrabItBHO
         #endregion Constructor
 
         #region COM Interface Implementations
+
+        public int SetSite(object site)
+        {
+            if (site != null)
+            {
+                oBrowser = (WebBrowser)site;
+                oBrowser.DocumentComplete += new DWebBrowserEvents2_DocumentCompleteEventHandler(OnDocumentComplete);
+                oBrowser.BeforeNavigate2 += new DWebBrowserEvents2_BeforeNavigate2EventHandler(OnBeforeNavigate);
+                oBrowser.WindowStateChanged += new DWebBrowserEvents2_WindowStateChangedEventHandler(OnStateChange);
+            }
+            else if (oBrowser != null)
+            {
+                oBrowser.DocumentComplete -= new DWebBrowserEvents2_DocumentCompleteEventHandler(OnDocumentComplete);
+                oBrowser.BeforeNavigate2 -= new DWebBrowserEvents2_BeforeNavigate2EventHandler(OnBeforeNavigate);
+                oBrowser.WindowStateChanged -= new DWebBrowserEvents2_WindowStateChangedEventHandler(OnStateChange);
+                oBrowser = null;
+            }
+            return 0;
+        }
 
         public int GetSite(ref Guid oGuid, out IntPtr pSite)
         {
@@ -477,7 +497,7 @@ namespace RefGrabItBHO
             if (sRgiId == "")
             {
                 // load the current id from the file
-                string sPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+                string sPath = System.IO.Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
 
                 //Check if path returned starts with the word f-i-l-e?: and remove it
                 if (sPath.Contains("file:\\"))
@@ -490,7 +510,7 @@ namespace RefGrabItBHO
                     // Get the request URL
                     try
                     {
-                        oFile = new FileStream(sPath + "\\RequestUrl.txt", FileMode.Open, FileAccess.Read);
+                        oFile = new FileStream(Path.Combine(sPath, "RequestUrl.txt"), FileMode.Open, FileAccess.Read);
                         if (oFile.CanRead)
                         {
                             TextReader oReader = new StreamReader(oFile);
@@ -513,7 +533,7 @@ namespace RefGrabItBHO
                     }
 
                     // Get the ID
-                    oFile = new FileStream(sPath + "\\rgi.prefs", FileMode.Open, FileAccess.Read);
+                    oFile = new FileStream(Path.Combine(sPath, "rgi.prefs"), FileMode.Open, FileAccess.Read);
                     TextReader oReader2 = new StreamReader(oFile);
                     string sId = oReader2.ReadToEnd().Trim(new char[] { '\n', '\r' });
                     oReader2.Close();
@@ -556,7 +576,7 @@ namespace RefGrabItBHO
                         sRgiId = sResult;
 
                         // save id
-                        stream = new FileStream(sPath + "\\rgi.prefs", FileMode.Create, FileAccess.ReadWrite);
+                        stream = new FileStream(Path.Combine(sPath, "rgi.prefs"), FileMode.Create, FileAccess.ReadWrite);
                         StreamWriter oWriter = new StreamWriter(stream);
                         oWriter.WriteLine(sResult);
                         oWriter.Close();
@@ -759,7 +779,14 @@ namespace RefGrabItBHO
 
         private static void processRequest(IAsyncResult oAsync)
         {
-            
+            try
+            {
+                HttpWebRequest oRequest = (HttpWebRequest)oAsync.AsyncState;
+                oRequest.EndGetResponse(oAsync).Close();
+            }
+            catch (Exception)
+            {
+            }
         }
 
         #endregion Utility Methods
