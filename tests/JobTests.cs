@@ -37,7 +37,7 @@ namespace RefGrabIt.Tests
 
             RefGrabItBHO.RefGrabIt.sRgiId = "";
             run("button");
-            Assert.Equal(1, Regex.Matches(run(), "ScriptType=genrgiid").Count);
+            Assert.Single(Regex.Matches(run(), "ScriptType=genrgiid"));
             Assert.Equal(sId, RefGrabItBHO.RefGrabIt.sRgiId);
         }
 
