@@ -15,7 +15,7 @@ namespace RefGrabItServer
     {
         private static Dictionary<string, string> oPrefs = new Dictionary<string, string>();
 
-        public static HttpListener start(int nPort)
+        public static void start(int nPort)
         {
             HttpListener oListener = new HttpListener();
             oListener.Prefixes.Add("http://127.0.0.1:" + nPort + "/refgrabit/");
@@ -36,7 +36,6 @@ namespace RefGrabItServer
             });
             oThread.IsBackground = true;
             oThread.Start();
-            return oListener;
         }
 
         private static void answer(HttpListenerContext oContext)
