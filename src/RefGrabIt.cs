@@ -316,7 +316,8 @@ namespace RefGrabItBHO
                         "oScript.type='text/javascript';" +
                         "document.getElementsByTagName('head')[0].appendChild(oScript);}}catch(e){}";
                 
-                RefGrabItButton.oCurrentDocument.parentWindow.execScript(sScript, "javascript");
+                if (RefGrabItButton.oCurrentDocument != null)
+                    RefGrabItButton.oCurrentDocument.parentWindow.execScript(sScript, "javascript");
             }
             catch (Exception ex)
             {
@@ -514,7 +515,7 @@ namespace RefGrabItBHO
                         if (oFile.CanRead)
                         {
                             TextReader oReader = new StreamReader(oFile);
-                            string sUrl = oReader.ReadToEnd();
+                            string sUrl = oReader.ReadToEnd().Trim(new char[] { '\n', '\r' });
                             if (sUrl != null)
                             {
                                 if (sUrl.StartsWith("http://"))
@@ -653,6 +654,7 @@ namespace RefGrabItBHO
 
                     // set/create "" reg value for .enw
                     oKey.SetValue("", "RefGrabItBHO.RefGrabItMime");
+                    oKey.Close();
 
                     // check/create .ris extension key
                     oKey = Registry.ClassesRoot.OpenSubKey(".ris", RegistryKeyPermissionCheck.ReadWriteSubTree);
@@ -661,6 +663,7 @@ namespace RefGrabItBHO
 
                     // set/create "" reg value for .ris
                     oKey.SetValue("", "RefGrabItBHO.RefGrabItMime");
+                    oKey.Close();
 
                     // check/create application/x-endnote-refer mime db
                     oKey = Registry.ClassesRoot.OpenSubKey(@"Mime\Database\Content Type\application/x-endnote-refer", RegistryKeyPermissionCheck.ReadWriteSubTree);
@@ -668,8 +671,9 @@ namespace RefGrabItBHO
                         oKey = Registry.ClassesRoot.CreateSubKey(@"Mime\Database\Content Type\application/x-endnote-refer", RegistryKeyPermissionCheck.ReadWriteSubTree);
 
                     // set/create ext and clsid values for .enw
-                    oKey.SetValue("CLSID", "52E3D104-6925-4258-AE1A-D36841579FBD");
+                    oKey.SetValue("CLSID", "{52E3D104-6925-4258-AE1A-D36841579FBD}");
                     oKey.SetValue("Extension", ".enw");
+                    oKey.Close();
 
                     // check/create application/x-Research-Info-Systems mime db
                     oKey = Registry.ClassesRoot.OpenSubKey(@"Mime\Database\Content Type\application/x-Research-Info-Systems", RegistryKeyPermissionCheck.ReadWriteSubTree);
@@ -677,30 +681,41 @@ namespace RefGrabItBHO
                         oKey = Registry.ClassesRoot.CreateSubKey(@"Mime\Database\Content Type\application/x-Research-Info-Systems", RegistryKeyPermissionCheck.ReadWriteSubTree);
 
                     // set/create ext and clsid values for .ris
-                    oKey.SetValue("CLSID", "52E3D104-6925-4258-AE1A-D36841579FBD");
+                    oKey.SetValue("CLSID", "{52E3D104-6925-4258-AE1A-D36841579FBD}");
                     oKey.SetValue("Extension", ".ris");
+                    oKey.Close();
                 }
                 else
                 {
                     // check SubKey and delete if exists
                     RegistryKey oKey = Registry.ClassesRoot.OpenSubKey(".enw");
                     if (oKey != null)
+                    {
+                        oKey.Close();
                         Registry.ClassesRoot.DeleteSubKeyTree(".enw");
+                    }
 
                     // check SubKey and delete if exists
                     oKey = Registry.ClassesRoot.OpenSubKey(".ris");
                     if (oKey != null)
+                    {
+                        oKey.Close();
                         Registry.ClassesRoot.DeleteSubKeyTree(".ris");
+                    }
 
                     // check mime db for endnote and set null values
                     oKey = Registry.ClassesRoot.OpenSubKey(@"Mime\Database\Content Type\application/x-endnote-refer", RegistryKeyPermissionCheck.ReadWriteSubTree);
                     if (oKey != null && oKey.GetValue("CLSID") != null)
                         oKey.SetValue("CLSID", "");
+                    if (oKey != null)
+                        oKey.Close();
 
                     // check mime db for ris and set null values
                     oKey = Registry.ClassesRoot.OpenSubKey(@"Mime\Database\Content Type\application/x-Research-Info-Systems", RegistryKeyPermissionCheck.ReadWriteSubTree);
                     if (oKey != null && oKey.GetValue("CLSID") != null)
                         oKey.SetValue("CLSID", "");
+                    if (oKey != null)
+                        oKey.Close();
                 }
             }
             catch (Exception ex)

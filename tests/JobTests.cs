@@ -11,12 +11,13 @@ namespace RefGrabIt.Tests
     public class JobTests : BhoTest
     {
         private const string sMime = "RefGrabItBHO.RefGrabItMime";
-        private const string sMimeClsid = "52E3D104-6925-4258-AE1A-D36841579FBD";
+        private const string sMimeClsid = "{52E3D104-6925-4258-AE1A-D36841579FBD}";
 
         [Fact]
         public void ButtonPutsTheScriptWithVersionAndIdIntoThePage()
         {
             File.WriteAllText(sPrefsFile, "RGI42\n");
+            File.WriteAllText(Path.Combine(sDir, "RequestUrl.txt"), sServerUrl + "\r\n");
             run("go http://example.test/a.html", "button");
             string sScript = scriptIn("http://example.test/a.html");
             Assert.Contains(sServerUrl + "/addtorw.asp?ScriptType=IE&Version=2009.6.15&rgiid=RGI42&t=", sScript);
