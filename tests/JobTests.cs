@@ -17,7 +17,6 @@ namespace RefGrabIt.Tests
         public void ButtonPutsTheScriptWithVersionAndIdIntoThePage()
         {
             File.WriteAllText(sPrefsFile, "RGI42\n");
-            File.WriteAllText(Path.Combine(sDir, "RequestUrl.txt"), sServerUrl + "\r\n");
             run("go http://example.test/a.html", "button");
             string sScript = scriptIn("http://example.test/a.html");
             Assert.Contains(sServerUrl + "/addtorw.asp?ScriptType=IE&Version=2009.6.15&rgiid=RGI42&t=", sScript);
