@@ -423,11 +423,10 @@ namespace RefGrabItBHO
             {
                 if (oBrowser != null)
                 {
-                    HTMLDocument oDoc = null;
-                    oDoc = (HTMLDocument)oBrowser.Document;
+                    HTMLDocument oDoc = (HTMLDocument)oBrowser.Document;
                     if (oDoc != null)
                     {
-                        if (((DispHTMLDocument)oDoc).hasFocus())
+                        if (oDoc.hasFocus())
                         {
                             RefGrabItButton.oCurrentDocument = oDoc;
                         }
@@ -457,7 +456,7 @@ namespace RefGrabItBHO
                     
                     if (oDoc != null)
                     {
-                        if (((DispHTMLDocument)oDoc).hasFocus())
+                        if (oDoc.hasFocus())
                         {
                             RefGrabItButton.oCurrentDocument = oDoc;
                         }
