@@ -371,7 +371,7 @@ namespace RefGrabItBHO
                 }
 
                 // set the toolbar buttons
-                oKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Internet Explorer\\Extensions\\{8B44F824-7A95-4ccf-9B65-56FC12408E2C}", RegistryKeyPermissionCheck.ReadWriteSubTree);
+                oKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Internet Explorer\\Extensions\\{" + RefGrabItButton.sGuid + "}", RegistryKeyPermissionCheck.ReadWriteSubTree);
                 if (oKey != null)
                 {
                     oKey.SetValue("HotIcon", Path.Combine(sPath, "gallarix.ico"));
@@ -670,7 +670,7 @@ namespace RefGrabItBHO
                         oKey = Registry.ClassesRoot.CreateSubKey(@"Mime\Database\Content Type\application/x-endnote-refer", RegistryKeyPermissionCheck.ReadWriteSubTree);
 
                     // set/create ext and clsid values for .enw
-                    oKey.SetValue("CLSID", "{52E3D104-6925-4258-AE1A-D36841579FBD}");
+                    oKey.SetValue("CLSID", "{" + RefGrabItMime.sGuid + "}");
                     oKey.SetValue("Extension", ".enw");
                     oKey.Close();
 
@@ -680,7 +680,7 @@ namespace RefGrabItBHO
                         oKey = Registry.ClassesRoot.CreateSubKey(@"Mime\Database\Content Type\application/x-Research-Info-Systems", RegistryKeyPermissionCheck.ReadWriteSubTree);
 
                     // set/create ext and clsid values for .ris
-                    oKey.SetValue("CLSID", "{52E3D104-6925-4258-AE1A-D36841579FBD}");
+                    oKey.SetValue("CLSID", "{" + RefGrabItMime.sGuid + "}");
                     oKey.SetValue("Extension", ".ris");
                     oKey.Close();
                 }
