@@ -469,7 +469,7 @@ namespace RefGrabItBHO
             }
         }
 
-        public void OnBeforeNavigate(object ob1, ref object URL, ref object Flags, ref object Name, ref object da, ref object Head, ref bool Cancel)
+        public void OnBeforeNavigate(object pDisp, ref object URL, ref object Flags, ref object Name, ref object PostData, ref object Headers, ref bool Cancel)
         {
             try
             {
